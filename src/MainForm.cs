@@ -1571,7 +1571,7 @@ namespace EZTerm
 								// term mode
 								Log(_curLine.Substring(lineStart) + (char) RxBuff[r],
 									_curLineStart + lineStart, _curLine.Length);
-								if (RxBuff[r] == 0xD)
+								if (RxBuff[r] == 0xA)
 								{
 									WriteLogFile(_curLine);
 								}
