@@ -796,6 +796,7 @@ namespace EZTerm
 			}
 
 			// convert to buffer and send
+			_commandSent = true;
 			byte [] buff = new byte [cmd.Length + 1];
 			for (p = 0; p < cmd.Length; ++p)
 			{
