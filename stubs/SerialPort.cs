@@ -15,7 +15,6 @@ namespace System.IO.Ports
 
 	public class SerialDataReceivedEventArgs : EventArgs
 	{
-		public SerialData EventType { get { return SerialData.Chars; } }
 	}
 
 	public class SerialPort : Component
@@ -137,11 +136,14 @@ namespace System.IO.Ports
 						_received.Add(chunk[i]);
 					}
 				}
-				if (n > 0 && DataReceived != null)
+				if (n > 0)
 				{
-					DataReceived(this, new SerialDataReceivedEventArgs());
+					if (DataReceived != null)
+					{
+						DataReceived(this, new SerialDataReceivedEventArgs());
+					}
 				}
-				else if (ready && n <= 0)
+				else if (ready)
 				{
 					// interrupted, or the far side is gone: wait before trying again
 					Thread.Sleep(100);
