@@ -1458,7 +1458,8 @@ namespace EZTerm
 			else
 			{
 				LogTB.SelectedText = string.Empty;
-				LogTB.AppendText(msg);
+				LogTB.Select(LogTB.Text.Length, 0);
+				LogTB.SelectedText = msg;
 			}
 			LogTB.ScrollToCaret();
 			LogTB.SelectionLength = 0;

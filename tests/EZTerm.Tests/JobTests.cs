@@ -64,12 +64,17 @@ namespace EZTerm.Tests
 		{
 			using (Terminal t = new Terminal(3))
 			{
-				t.Send("ab\r\n");
-				Assert.True(Terminal.Wait(() => t.Screen == "ab\r\n"));
-				t.Send("cd");
-				Assert.True(Terminal.Wait(() => t.Screen == "ab\r\ncd"));
-				t.Send("\bX\r\n");
-				Assert.True(Terminal.Wait(() => t.Screen == "ab\r\ncX\r\n"), t.Screen);
+				// the board's lines end LF CR, and it echoes a backspace as "\b \b"
+				Action<string, string> shows = (chunk, screen) =>
+				{
+					t.Send(chunk);
+					Assert.True(Terminal.Wait(() => t.Screen == "ab\n\r" + screen), t.Screen);
+				};
+				shows("ab\n\r", "");
+				shows("A9M2410> ", "A9M2410> ");
+				shows("p", "A9M2410> p");
+				shows("\b \b", "A9M2410> ");
+				shows("v\n\r", "A9M2410> v\n\r");
 			}
 		}
 
