@@ -79,6 +79,10 @@ namespace EZTerm
 		private int _curLineStart;
 
 		private int _logLen;
+		/// <summary>
+		/// The CR or LF that ended the last line in the text modes, or 0 after the second of a pair.
+		/// </summary>
+		private int _lineEnd;
 
 		/// <summary>
 		/// 1 = Binary, 2 = Semi-Text, 3 = Text, 4 = A9M2410, matching the Mode menu.
@@ -1573,38 +1577,41 @@ namespace EZTerm
 								// term mode
 								Log(_curLine.Substring(lineStart) + (char) RxBuff[r],
 									_curLineStart + lineStart, _curLine.Length);
-								if (RxBuff[r] == 0xA)
+								// LF and CR both end the line and empty _curLine: the second of an LF
+								// CR or CR LF pair ends no line of its own.
+								bool pairEnd = _curLine.Length == 0 && _lineEnd == (RxBuff[r] == 0xA ? 0xD : 0xA);
+								_lineEnd = pairEnd ? 0 : RxBuff[r];
+								if (!pairEnd)
 								{
 									WriteLogFile(_curLine);
 								}
-                                // The key=value parsing below sees only the text since the
-                                // previous CR or LF, because both end the line and empty _curLine.
                                 if (RxBuff[r] == 0xA)
                                 {
                                     _commandSent = false;
-                                    if (_binaryDisplayMode == 4 && _settingTCPIP)
+                                }
+                                // The key=value parsing takes the line at whichever of CR and LF ends it.
+                                if (_binaryDisplayMode == 4 && _settingTCPIP)
+                                {
+                                    _curLine = _curLine.TrimStart(new char[] { });
+                                    if (_curLine.Length > 8 && _curLine.Substring(0, 8) == "netmask=")
                                     {
-                                        _curLine = _curLine.TrimStart(new char[] { });
-                                        if (_curLine.Length > 8 && _curLine.Substring(0, 8) == "netmask=")
-                                        {
-                                            _netmask = _curLine.Substring(8);
-                                        }
-                                        else if (_curLine.Length > 5 && _curLine.Substring(0, 5) == "DHCP=")
-                                        {
-                                            _dhcp = _curLine.Substring(5);
-                                        }
-                                        else if (_curLine.Length > 7 && _curLine.Substring(0, 7) == "ipaddr=")
-                                        {
-                                            _ipAddress = _curLine.Substring(7);
-                                        }
-                                        else if (_curLine.Length > 4 && _curLine.Substring(0, 4) == "DNS=")
-                                        {
-                                            _dns = _curLine.Substring(4);
-                                        }
-                                        else if (_curLine.Length > 9 && _curLine.Substring(0, 9) == "serverip=")
-                                        {
-                                            _serverAddress = _curLine.Substring(9);
-                                        }
+                                        _netmask = _curLine.Substring(8);
+                                    }
+                                    else if (_curLine.Length > 5 && _curLine.Substring(0, 5) == "DHCP=")
+                                    {
+                                        _dhcp = _curLine.Substring(5);
+                                    }
+                                    else if (_curLine.Length > 7 && _curLine.Substring(0, 7) == "ipaddr=")
+                                    {
+                                        _ipAddress = _curLine.Substring(7);
+                                    }
+                                    else if (_curLine.Length > 4 && _curLine.Substring(0, 4) == "DNS=")
+                                    {
+                                        _dns = _curLine.Substring(4);
+                                    }
+                                    else if (_curLine.Length > 9 && _curLine.Substring(0, 9) == "serverip=")
+                                    {
+                                        _serverAddress = _curLine.Substring(9);
                                     }
                                 }
                                 lineStart = 0;

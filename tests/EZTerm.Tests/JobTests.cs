@@ -161,8 +161,9 @@ namespace EZTerm.Tests
 				Assert.True(Terminal.Wait(() => t.Received == "printenv\n"));
 				t.Send("print");
 				Assert.True(Terminal.Wait(() => t.Screen == "A9M2410> print"));
-				t.Send("env\n\rbootdelay=3\n\ripaddr=192.0.2.10\n\rnetmask=255.255.255.0\n\rserverip=192.0.2.1\n\r" +
-					"DNS=192.0.2.53\n\rDHCP=1\n\rA9M2410> ");
+				// lines that end CR LF are read as well as the board's LF CR
+				t.Send("env\n\rbootdelay=3\n\ripaddr=192.0.2.10\r\nnetmask=255.255.255.0\n\rserverip=192.0.2.1\r\n" +
+					"DNS=192.0.2.53\r\nDHCP=1\n\rA9M2410> ");
 				Prompts(t, "setenv ipaddr 192.0.2.20", "setenv serverip 192.0.2.1", "setenv netmask 255.255.255.0",
 					"setenv DNS 192.0.2.53", "setenv DHCP 1", "saveenv", "printenv");
 				Assert.Equal("192.0.2.10 255.255.255.0 192.0.2.53 192.0.2.1 True", shown);
@@ -184,11 +185,11 @@ namespace EZTerm.Tests
 				t.Menu("Log file", "Stop").PerformClick();
 				Terminal.Answer(f => SaveAs(f, second));
 				t.Menu("Log file", "Start").PerformClick();
-				t.Send("two\n\r");
-				Assert.True(Terminal.Wait(() => t.Screen == "one\n\rtwo\n\r"));
+				t.Send("two\n\rthree\r\n");
+				Assert.True(Terminal.Wait(() => t.Screen == "one\n\rtwo\n\rthree\r\n"));
 				t.Key(Keys.F6);
 				Assert.Equal("one", File.ReadAllLines(first)[1]);
-				Assert.Equal(new[] { "two" }, File.ReadAllLines(second).Skip(1));
+				Assert.Equal(new[] { "two", "three" }, File.ReadAllLines(second).Skip(1));
 			}
 		}
 
