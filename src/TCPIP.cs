@@ -222,11 +222,12 @@ namespace EZTerm
 			for(int i=0;i<4;i++)
 			{
 				int dotIndex = IpAddress.IndexOf('.');
-				if(dotIndex<0)
+				if(dotIndex<0 || i==3)
 				{
 					if(i<3)
 						return false;
-					// The fourth part has no trailing dot, so it runs to the end of the text.
+					// The fourth part runs to the end of the text, so a dot left in it fails as
+					// non-numeric below.
 					dotIndex = IpAddress.Length;
 				}
 				string segment = IpAddress.Substring(0,dotIndex);

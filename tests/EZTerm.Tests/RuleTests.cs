@@ -13,7 +13,8 @@ namespace EZTerm.Tests
 		{
 			string[][] bad = { new[] { "IpAddressTB", "192.0.2" }, new[] { "IpAddressTB", "192.0.2.256" },
 				new[] { "IpAddressTB", "192..2.1" }, new[] { "IpAddressTB", "a.0.2.1" }, new[] { "IpAddressTB", "99999999999.0.2.1" },
-				new[] { "DNSTB", "" }, new[] { "ServerIPTB", "-1.0.2.1" }, new[] { "NetMaskTB", "255.255.255." } };
+				new[] { "DNSTB", "" }, new[] { "ServerIPTB", "-1.0.2.1" }, new[] { "NetMaskTB", "255.255.255." },
+				new[] { "IpAddressTB", "192.0.2.1.5" }, new[] { "ServerIPTB", "192.0.2.1." } };
 			List<string> refused = new List<string>();
 			using (TCPIP dialog = new TCPIP("192.0.2.10", "255.255.255.0", "192.0.2.53", "192.0.2.1", "0"))
 			{
