@@ -807,7 +807,11 @@ namespace EZTerm
 				buff [p] = (byte) cmd [p];
 			}
 			buff [p] = 0xA;
-			ComPort.Write(buff, 0, buff.Length);
+			// A port that failed to open stays closed: nothing is sent.
+			if (ComPort.IsOpen)
+			{
+				ComPort.Write(buff, 0, buff.Length);
+			}
 		}
 
 		private void MainForm_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
@@ -817,7 +821,10 @@ namespace EZTerm
             // KeyPreview lets the form see keys before the text box. Handled stops the text box
             // from showing the key, so only what the board sends back appears.
             buff[0] = (byte) e.KeyChar;
-            ComPort.Write(buff, 0, buff.Length);
+            if (ComPort.IsOpen)
+            {
+                ComPort.Write(buff, 0, buff.Length);
+            }
 			e.Handled = true;
 		}
 

@@ -216,6 +216,8 @@ namespace EZTerm.Tests
 				Terminal.Answer(f => Terminal.Click(f, "OK"));
 				t.Menu("Port", "COM2").PerformClick();
 				Assert.Equal(new[] { "COM2" }, Checked(t, "Port"));
+				t.Type("x"); // COM2 did not open: nothing goes out, and typing goes on
+				t.Key(Keys.F1);
 				Terminal.Answer(f => { f.Controls["NumTB"].Text = "57600"; return Terminal.Click(f, "Ok"); });
 				string[][] items = { new[] { "Port", "COM1" }, new[] { "BPS", "1200" }, new[] { "BPS", "other..." },
 					new[] { "Data Bits", "5" }, new[] { "Parity", "Odd" }, new[] { "Stop  bits", "1.5" }, new[] { "Mode", "RS232" } };
