@@ -839,10 +839,16 @@ namespace EZTerm
 
 		private void WriteLogFile(string s)
 		{
-			if (_logFile != null)
+			// DataReceived runs on a pool thread: the file is written on the UI thread, where it is
+			// also opened and closed.
+			Invoke(new EventHandler(delegate
 			{
-				_logFile.WriteLine(s);
+				if (_logFile != null)
+				{
+					_logFile.WriteLine(s);
+				}
 			}
+			));
 		}
 
 		private void MainForm_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -1357,6 +1363,7 @@ namespace EZTerm
 			_iniFile.PutValue("BPS", _bps.ToString());
 			_iniFile.PutValue("Parity", _parity.ToString());
 			_iniFile.PutValue("DataBits", _dataBits.ToString());
+			_iniFile.PutValue("CommsMode", _rs485Mode ? "RS485" : "RS232");
 			// Written and read back with the current culture. 1.5 round-trips only where the
 			// decimal separator is the same.
 			_iniFile.PutValue("StopBits", _stopBits.ToString());
