@@ -20,12 +20,12 @@ namespace EZTerm
 
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.TextBox LogTB;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem12;
-		private System.Windows.Forms.MenuItem menuItem20;
-		private System.Windows.Forms.MenuItem menuItem24;
-		private System.Windows.Forms.MenuItem menuItem28;
-		private System.Windows.Forms.MenuItem menuItem31;
+		private System.Windows.Forms.MenuItem PortMenu;
+		private System.Windows.Forms.MenuItem BPSMenu;
+		private System.Windows.Forms.MenuItem ParityMenu;
+		private System.Windows.Forms.MenuItem StopBitsMenu;
+		private System.Windows.Forms.MenuItem ModeMenu;
+		private System.Windows.Forms.MenuItem LogFileMenu;
 		private System.Windows.Forms.MenuItem Com1MI;
 		private System.Windows.Forms.MenuItem Com2MI;
 		private System.Windows.Forms.MenuItem Com3MI;
@@ -55,16 +55,16 @@ namespace EZTerm
 		private System.Windows.Forms.MenuItem StopMI;
 		private System.Windows.Forms.MenuItem RS232MI;
 		private System.Windows.Forms.MenuItem RS485MI;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem DataBitsMenu;
 		private System.Windows.Forms.MenuItem DB7MI;
 		private System.Windows.Forms.MenuItem DB8MI;
 		private System.Windows.Forms.MenuItem DB6MI;
 		private System.Windows.Forms.MenuItem DB5MI;
-		private System.Windows.Forms.MenuItem menuItem3;
-		private System.Windows.Forms.MenuItem menuItem4;
-		private System.Windows.Forms.MenuItem menuItem6;
-		private System.Windows.Forms.MenuItem menuItem7;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem ClearScreenMI;
+		private System.Windows.Forms.MenuItem NewLineDelayMI;
+		private System.Windows.Forms.MenuItem ModeSeparatorMI;
+		private System.Windows.Forms.MenuItem LogFileSeparatorMI;
+		private System.Windows.Forms.MenuItem NewLineSequenceMI;
 
 		private short _commPort = 1;
         private char _parity = 'E';
@@ -178,12 +178,12 @@ namespace EZTerm
                 _binaryDisplayMode = 4;
                 _rs485Mode = false;
                 // no menu stuff
-                menuItem12.Visible = false;
-                menuItem2.Visible = false;
-                menuItem20.Visible = false;
-                menuItem24.Visible = false;
-                menuItem28.Visible = false;
-                menuItem31.Visible = false;
+                BPSMenu.Visible = false;
+                DataBitsMenu.Visible = false;
+                ParityMenu.Visible = false;
+                StopBitsMenu.Visible = false;
+                ModeMenu.Visible = false;
+                LogFileMenu.Visible = false;
             }
 
             // fill commands menu
@@ -266,7 +266,7 @@ namespace EZTerm
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             this.LogTB = new System.Windows.Forms.TextBox();
             this.mainMenu1 = new System.Windows.Forms.MainMenu(this.components);
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.PortMenu = new System.Windows.Forms.MenuItem();
             this.Com1MI = new System.Windows.Forms.MenuItem();
             this.Com2MI = new System.Windows.Forms.MenuItem();
             this.Com3MI = new System.Windows.Forms.MenuItem();
@@ -277,7 +277,7 @@ namespace EZTerm
             this.Com8MI = new System.Windows.Forms.MenuItem();
             this.Com9MI = new System.Windows.Forms.MenuItem();
             this.Com10MI = new System.Windows.Forms.MenuItem();
-            this.menuItem12 = new System.Windows.Forms.MenuItem();
+            this.BPSMenu = new System.Windows.Forms.MenuItem();
             this.BPS1200MI = new System.Windows.Forms.MenuItem();
             this.BPS2400MI = new System.Windows.Forms.MenuItem();
             this.BPS4800MI = new System.Windows.Forms.MenuItem();
@@ -285,38 +285,38 @@ namespace EZTerm
             this.BPS19200MI = new System.Windows.Forms.MenuItem();
             this.BPS38400MI = new System.Windows.Forms.MenuItem();
             this.BPSotherMI = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.DataBitsMenu = new System.Windows.Forms.MenuItem();
             this.DB5MI = new System.Windows.Forms.MenuItem();
             this.DB6MI = new System.Windows.Forms.MenuItem();
             this.DB7MI = new System.Windows.Forms.MenuItem();
             this.DB8MI = new System.Windows.Forms.MenuItem();
-            this.menuItem20 = new System.Windows.Forms.MenuItem();
+            this.ParityMenu = new System.Windows.Forms.MenuItem();
             this.OddMI = new System.Windows.Forms.MenuItem();
             this.EvenMI = new System.Windows.Forms.MenuItem();
             this.NoneMI = new System.Windows.Forms.MenuItem();
-            this.menuItem24 = new System.Windows.Forms.MenuItem();
+            this.StopBitsMenu = new System.Windows.Forms.MenuItem();
             this.SB1MI = new System.Windows.Forms.MenuItem();
             this.SB15MI = new System.Windows.Forms.MenuItem();
             this.SB2MI = new System.Windows.Forms.MenuItem();
-            this.menuItem28 = new System.Windows.Forms.MenuItem();
+            this.ModeMenu = new System.Windows.Forms.MenuItem();
             this.BinaryMI = new System.Windows.Forms.MenuItem();
             this.SemiTextMI = new System.Windows.Forms.MenuItem();
             this.TextMI = new System.Windows.Forms.MenuItem();
             this.A9M2410MI = new System.Windows.Forms.MenuItem();
-            this.menuItem6 = new System.Windows.Forms.MenuItem();
+            this.ModeSeparatorMI = new System.Windows.Forms.MenuItem();
             this.RS232MI = new System.Windows.Forms.MenuItem();
             this.RS485MI = new System.Windows.Forms.MenuItem();
-            this.menuItem31 = new System.Windows.Forms.MenuItem();
+            this.LogFileMenu = new System.Windows.Forms.MenuItem();
             this.StartMI = new System.Windows.Forms.MenuItem();
             this.StopMI = new System.Windows.Forms.MenuItem();
-            this.menuItem7 = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
+            this.LogFileSeparatorMI = new System.Windows.Forms.MenuItem();
+            this.ClearScreenMI = new System.Windows.Forms.MenuItem();
+            this.NewLineDelayMI = new System.Windows.Forms.MenuItem();
             this.CommandsMenu = new System.Windows.Forms.MenuItem();
             this.CommandTimer = new System.Windows.Forms.Timer(this.components);
             this.IncomingTimer = new System.Windows.Forms.Timer(this.components);
             this.ComPort = new System.IO.Ports.SerialPort(this.components);
-            this.menuItem5 = new System.Windows.Forms.MenuItem();
+            this.NewLineSequenceMI = new System.Windows.Forms.MenuItem();
             this.SuspendLayout();
             // 
             // LogTB
@@ -332,19 +332,19 @@ namespace EZTerm
             // 
             // mainMenu1
             // 
-            this.mainMenu1.MenuItems.Add(this.menuItem1);
-            this.mainMenu1.MenuItems.Add(this.menuItem12);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
-            this.mainMenu1.MenuItems.Add(this.menuItem20);
-            this.mainMenu1.MenuItems.Add(this.menuItem24);
-            this.mainMenu1.MenuItems.Add(this.menuItem28);
-            this.mainMenu1.MenuItems.Add(this.menuItem31);
+            this.mainMenu1.MenuItems.Add(this.PortMenu);
+            this.mainMenu1.MenuItems.Add(this.BPSMenu);
+            this.mainMenu1.MenuItems.Add(this.DataBitsMenu);
+            this.mainMenu1.MenuItems.Add(this.ParityMenu);
+            this.mainMenu1.MenuItems.Add(this.StopBitsMenu);
+            this.mainMenu1.MenuItems.Add(this.ModeMenu);
+            this.mainMenu1.MenuItems.Add(this.LogFileMenu);
             this.mainMenu1.MenuItems.Add(this.CommandsMenu);
             // 
-            // menuItem1
+            // PortMenu
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.PortMenu.Index = 0;
+            this.PortMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.Com1MI,
             this.Com2MI,
             this.Com3MI,
@@ -355,7 +355,7 @@ namespace EZTerm
             this.Com8MI,
             this.Com9MI,
             this.Com10MI});
-            this.menuItem1.Text = "Port";
+            this.PortMenu.Text = "Port";
             // 
             // Com1MI
             // 
@@ -417,10 +417,10 @@ namespace EZTerm
             this.Com10MI.Text = "COM10";
             this.Com10MI.Click += new System.EventHandler(this.Com10MI_Click);
             // 
-            // menuItem12
+            // BPSMenu
             // 
-            this.menuItem12.Index = 1;
-            this.menuItem12.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.BPSMenu.Index = 1;
+            this.BPSMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.BPS1200MI,
             this.BPS2400MI,
             this.BPS4800MI,
@@ -428,7 +428,7 @@ namespace EZTerm
             this.BPS19200MI,
             this.BPS38400MI,
             this.BPSotherMI});
-            this.menuItem12.Text = "BPS";
+            this.BPSMenu.Text = "BPS";
             // 
             // BPS1200MI
             // 
@@ -472,15 +472,15 @@ namespace EZTerm
             this.BPSotherMI.Text = "other...";
             this.BPSotherMI.Click += new System.EventHandler(this.BPSotherMI_Click);
             // 
-            // menuItem2
+            // DataBitsMenu
             // 
-            this.menuItem2.Index = 2;
-            this.menuItem2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.DataBitsMenu.Index = 2;
+            this.DataBitsMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.DB5MI,
             this.DB6MI,
             this.DB7MI,
             this.DB8MI});
-            this.menuItem2.Text = "Data Bits";
+            this.DataBitsMenu.Text = "Data Bits";
             // 
             // DB5MI
             // 
@@ -506,14 +506,14 @@ namespace EZTerm
             this.DB8MI.Text = "8";
             this.DB8MI.Click += new System.EventHandler(this.DB8MI_Click);
             // 
-            // menuItem20
+            // ParityMenu
             // 
-            this.menuItem20.Index = 3;
-            this.menuItem20.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.ParityMenu.Index = 3;
+            this.ParityMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.OddMI,
             this.EvenMI,
             this.NoneMI});
-            this.menuItem20.Text = "Parity";
+            this.ParityMenu.Text = "Parity";
             // 
             // OddMI
             // 
@@ -533,14 +533,14 @@ namespace EZTerm
             this.NoneMI.Text = "None";
             this.NoneMI.Click += new System.EventHandler(this.NoneMI_Click);
             // 
-            // menuItem24
+            // StopBitsMenu
             // 
-            this.menuItem24.Index = 4;
-            this.menuItem24.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.StopBitsMenu.Index = 4;
+            this.StopBitsMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.SB1MI,
             this.SB15MI,
             this.SB2MI});
-            this.menuItem24.Text = "Stop  bits";
+            this.StopBitsMenu.Text = "Stop  bits";
             // 
             // SB1MI
             // 
@@ -560,18 +560,18 @@ namespace EZTerm
             this.SB2MI.Text = "2";
             this.SB2MI.Click += new System.EventHandler(this.SB2MI_Click);
             // 
-            // menuItem28
+            // ModeMenu
             // 
-            this.menuItem28.Index = 5;
-            this.menuItem28.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.ModeMenu.Index = 5;
+            this.ModeMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.BinaryMI,
             this.SemiTextMI,
             this.TextMI,
             this.A9M2410MI,
-            this.menuItem6,
+            this.ModeSeparatorMI,
             this.RS232MI,
             this.RS485MI});
-            this.menuItem28.Text = "Mode";
+            this.ModeMenu.Text = "Mode";
             // 
             // BinaryMI
             // 
@@ -597,10 +597,10 @@ namespace EZTerm
             this.A9M2410MI.Text = "A9M2410";
             this.A9M2410MI.Click += new System.EventHandler(this.A9M2410MI_Click);
             // 
-            // menuItem6
+            // ModeSeparatorMI
             // 
-            this.menuItem6.Index = 4;
-            this.menuItem6.Text = "-";
+            this.ModeSeparatorMI.Index = 4;
+            this.ModeSeparatorMI.Text = "-";
             // 
             // RS232MI
             // 
@@ -614,17 +614,17 @@ namespace EZTerm
             this.RS485MI.Text = "RS485";
             this.RS485MI.Click += new System.EventHandler(this.RS485MI_Click);
             // 
-            // menuItem31
+            // LogFileMenu
             // 
-            this.menuItem31.Index = 6;
-            this.menuItem31.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.LogFileMenu.Index = 6;
+            this.LogFileMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.StartMI,
             this.StopMI,
-            this.menuItem7,
-            this.menuItem3,
-            this.menuItem4,
-            this.menuItem5});
-            this.menuItem31.Text = "Log file";
+            this.LogFileSeparatorMI,
+            this.ClearScreenMI,
+            this.NewLineDelayMI,
+            this.NewLineSequenceMI});
+            this.LogFileMenu.Text = "Log file";
             // 
             // StartMI
             // 
@@ -638,22 +638,22 @@ namespace EZTerm
             this.StopMI.Text = "Stop";
             this.StopMI.Click += new System.EventHandler(this.StopMI_Click);
             // 
-            // menuItem7
+            // LogFileSeparatorMI
             // 
-            this.menuItem7.Index = 2;
-            this.menuItem7.Text = "-";
+            this.LogFileSeparatorMI.Index = 2;
+            this.LogFileSeparatorMI.Text = "-";
             // 
-            // menuItem3
+            // ClearScreenMI
             // 
-            this.menuItem3.Index = 3;
-            this.menuItem3.Text = "Clear screen";
-            this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+            this.ClearScreenMI.Index = 3;
+            this.ClearScreenMI.Text = "Clear screen";
+            this.ClearScreenMI.Click += new System.EventHandler(this.ClearScreenMI_Click);
             // 
-            // menuItem4
+            // NewLineDelayMI
             // 
-            this.menuItem4.Index = 4;
-            this.menuItem4.Text = "New Line delay...";
-            this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            this.NewLineDelayMI.Index = 4;
+            this.NewLineDelayMI.Text = "New Line delay...";
+            this.NewLineDelayMI.Click += new System.EventHandler(this.NewLineDelayMI_Click);
             // 
             // CommandsMenu
             // 
@@ -673,11 +673,11 @@ namespace EZTerm
             this.ComPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(this.ComPort_DataReceived);
             this.ComPort.ErrorReceived += new System.IO.Ports.SerialErrorReceivedEventHandler(this.ComPort_ErrorReceived);
             // 
-            // menuItem5
+            // NewLineSequenceMI
             // 
-            this.menuItem5.Index = 5;
-            this.menuItem5.Text = "New line sequende...";
-            this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+            this.NewLineSequenceMI.Index = 5;
+            this.NewLineSequenceMI.Text = "New line sequende...";
+            this.NewLineSequenceMI.Click += new System.EventHandler(this.NewLineSequenceMI_Click);
             // 
             // MainForm
             // 
@@ -1393,13 +1393,13 @@ namespace EZTerm
 			CloseLogFile();
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void ClearScreenMI_Click(object sender, System.EventArgs e)
 		{
 			LogTB.Clear();
 			_logLen = 0;
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void NewLineDelayMI_Click(object sender, System.EventArgs e)
 		{
 			EnterNum en = new EnterNum();
 			en.Init("Enter new line delay", _newLineDelay);
@@ -1721,7 +1721,7 @@ namespace EZTerm
             }
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void NewLineSequenceMI_Click(object sender, System.EventArgs e)
 		{
 			EnterSequence es = new EnterSequence();
 			// -1 values are passed through as unused positions.
