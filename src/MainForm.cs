@@ -87,7 +87,7 @@ namespace EZTerm
 		/// <summary>
 		/// 1 = Binary, 2 = Semi-Text, 3 = Text, 4 = A9M2410, matching the Mode menu.
 		/// </summary>
-		private int _binaryDisplayMode = 3;
+		private int _displayMode = 3;
 		private CommandType _command = CommandType.Null_CMD;
 		/// <summary>
 		/// Set once a command is queued for the current prompt, and cleared on a line feed.
@@ -157,13 +157,13 @@ namespace EZTerm
             {
                 _newLineDelay = 10;
             }
-            _binaryDisplayMode = Convert.ToInt32(_iniFile.GetValue("DisplayMode"));
+            _displayMode = Convert.ToInt32(_iniFile.GetValue("DisplayMode"));
             // Developer settings are enabled only when the value equals this exact string.
             _developerEnabled = _iniFile.GetValue("Developer") == "RalvaTo Only";
-            if (_binaryDisplayMode == 1) { BinaryMI.Checked = true; }
-            else if (_binaryDisplayMode == 2) { SemiTextMI.Checked = true; }
-            else if (_binaryDisplayMode == 3) { TextMI.Checked = true; }
-            else if (_binaryDisplayMode == 4) { A9M2410MI.Checked = true; }
+            if (_displayMode == 1) { BinaryMI.Checked = true; }
+            else if (_displayMode == 2) { SemiTextMI.Checked = true; }
+            else if (_displayMode == 3) { TextMI.Checked = true; }
+            else if (_displayMode == 4) { A9M2410MI.Checked = true; }
             _prompt = _iniFile.GetValue("Prompt");
             _startup = _iniFile.GetValue("Startup");
 
@@ -175,7 +175,7 @@ namespace EZTerm
                 _parity = 'N';
                 _dataBits = 8;
                 _stopBits = 1;
-                _binaryDisplayMode = 4;
+                _displayMode = 4;
                 _rs485Mode = false;
                 // no menu stuff
                 BPSMenu.Visible = false;
@@ -742,8 +742,8 @@ namespace EZTerm
 			// Mode 1 shows only the digits 0x30-0x39 as text, and mode 2 shows all printable ASCII
 			// 0x20-0x7E. A run of such bytes is wrapped in quotes. In mode 1, the bytes 31 32 0D
 			// display as "12" 0D.
-			if ((_binaryDisplayMode == 1 && b >= 0x30 && b <= 0x39)
-				|| (_binaryDisplayMode == 2 && b >= 0x20 && b <= 0x7E))
+			if ((_displayMode == 1 && b >= 0x30 && b <= 0x39)
+				|| (_displayMode == 2 && b >= 0x20 && b <= 0x7E))
 			{
 				// output a number
 				if (!_rxingNums)
@@ -945,7 +945,7 @@ namespace EZTerm
 				// finds no commands and opens the TCP/IP dialog. Mode 4 is forced because prompt
 				// detection and the key=value parsing run only in that mode.
 				_commands = "printenv,";
-				_binaryDisplayMode = 4;
+				_displayMode = 4;
 				// Cleared so any value missing from the printenv output shows as empty in the
 				// dialog.
 				_netmask = _dhcp = _ipAddress = _dns = _serverAddress = "";
@@ -1309,7 +1309,7 @@ namespace EZTerm
 
 		private void BinaryMI_Click(object sender, System.EventArgs e)
 		{
-			_binaryDisplayMode = 1;
+			_displayMode = 1;
 			BinaryMI.Checked = true;
 			TextMI.Checked = false;
 			SemiTextMI.Checked = false;
@@ -1320,7 +1320,7 @@ namespace EZTerm
 
 		private void SemiTextMI_Click(object sender, System.EventArgs e)
 		{
-			_binaryDisplayMode = 2;
+			_displayMode = 2;
 			BinaryMI.Checked = false;
 			SemiTextMI.Checked = true;
 			TextMI.Checked = false;
@@ -1330,7 +1330,7 @@ namespace EZTerm
 		}
 		private void TextMI_Click(object sender, System.EventArgs e)
 		{
-			_binaryDisplayMode = 3;
+			_displayMode = 3;
 			BinaryMI.Checked = false;
 			SemiTextMI.Checked = false;
 			TextMI.Checked = true;
@@ -1341,7 +1341,7 @@ namespace EZTerm
 
 		private void A9M2410MI_Click(object sender, System.EventArgs e)
 		{
-			_binaryDisplayMode = 4;
+			_displayMode = 4;
 			BinaryMI.Checked = false;
 			SemiTextMI.Checked = false;
 			TextMI.Checked = false;
@@ -1367,7 +1367,7 @@ namespace EZTerm
 			// Written and read back with the current culture. 1.5 round-trips only where the
 			// decimal separator is the same.
 			_iniFile.PutValue("StopBits", _stopBits.ToString());
-			_iniFile.PutValue("DisplayMode", _binaryDisplayMode.ToString());
+			_iniFile.PutValue("DisplayMode", _displayMode.ToString());
 			_iniFile.PutValue("NewLineDelay", _newLineDelay.ToString());
 		}
 
@@ -1563,7 +1563,7 @@ namespace EZTerm
                 {
                     if (_closing)
                         return;
-					if (_binaryDisplayMode <= 2)
+					if (_displayMode <= 2)
 					{
 						// binary editing needs all chars
 						ShowBinaryChar(RxBuff[r]);
@@ -1604,7 +1604,7 @@ namespace EZTerm
                                     _commandSent = false;
                                 }
                                 // The key=value parsing takes the line at whichever of CR and LF ends it.
-                                if (_binaryDisplayMode == 4 && _settingTCPIP)
+                                if (_displayMode == 4 && _settingTCPIP)
                                 {
                                     _curLine = _curLine.TrimStart(new char[] { });
                                     if (_curLine.Length > 8 && _curLine.Substring(0, 8) == "netmask=")
@@ -1652,13 +1652,13 @@ namespace EZTerm
                 }
 				// Text modes draw the partial line after every chunk. Binary modes instead wait
 				// for IncomingTimer to flush after _newLineDelay ms without data.
-				if (_binaryDisplayMode >= 3)
+				if (_displayMode >= 3)
 				{
 					// ouput the current lot
 					Log(_curLine.Substring(lineStart),
 						_curLineStart + lineStart, _curLine.Length);
 					// action any expected prompt on boot up
-					if (_binaryDisplayMode == 4 && !_commandSent)
+					if (_displayMode == 4 && !_commandSent)
 					{
 						// TrimStart with an empty array strips leading whitespace, so a prompt
 						// indented by spaces still matches at the start of the line.
