@@ -11,16 +11,16 @@ namespace EZTerm
 	/// </summary>
 	public class EnterSequence : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.Label NumLabel;
+		private System.Windows.Forms.Label Char4Label;
 		private System.Windows.Forms.Button OkButton;
 		private System.Windows.Forms.Button CancelBN;
 		private System.Windows.Forms.TextBox Char4TB;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label Char2Label;
 		private System.Windows.Forms.TextBox Char2TB;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label Char1Label;
 		private System.Windows.Forms.TextBox Char1TB;
 		private System.Windows.Forms.TextBox Char3TB;
-		private System.Windows.Forms.Label label3;
+		private System.Windows.Forms.Label Char3Label;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -28,26 +28,26 @@ namespace EZTerm
 
 		private void InitializeComponent()
 		{
-			this.NumLabel = new System.Windows.Forms.Label();
+			this.Char4Label = new System.Windows.Forms.Label();
 			this.OkButton = new System.Windows.Forms.Button();
 			this.CancelBN = new System.Windows.Forms.Button();
 			this.Char4TB = new System.Windows.Forms.TextBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this.Char2Label = new System.Windows.Forms.Label();
 			this.Char2TB = new System.Windows.Forms.TextBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.Char1Label = new System.Windows.Forms.Label();
 			this.Char1TB = new System.Windows.Forms.TextBox();
 			this.Char3TB = new System.Windows.Forms.TextBox();
-			this.label3 = new System.Windows.Forms.Label();
+			this.Char3Label = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
-			// NumLabel
+			// Char4Label
 			// 
-			this.NumLabel.Location = new System.Drawing.Point(32, 88);
-			this.NumLabel.Name = "NumLabel";
-			this.NumLabel.Size = new System.Drawing.Size(120, 24);
-			this.NumLabel.TabIndex = 7;
-			this.NumLabel.Text = "Char 4";
-			this.NumLabel.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.Char4Label.Location = new System.Drawing.Point(32, 88);
+			this.Char4Label.Name = "Char4Label";
+			this.Char4Label.Size = new System.Drawing.Size(120, 24);
+			this.Char4Label.TabIndex = 7;
+			this.Char4Label.Text = "Char 4";
+			this.Char4Label.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// OkButton
 			// 
@@ -75,14 +75,14 @@ namespace EZTerm
 			this.Char4TB.TabIndex = 4;
 			this.Char4TB.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			// 
-			// label1
+			// Char2Label
 			// 
-			this.label1.Location = new System.Drawing.Point(32, 38);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(120, 24);
-			this.label1.TabIndex = 9;
-			this.label1.Text = "Char 2";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.Char2Label.Location = new System.Drawing.Point(32, 38);
+			this.Char2Label.Name = "Char2Label";
+			this.Char2Label.Size = new System.Drawing.Size(120, 24);
+			this.Char2Label.TabIndex = 9;
+			this.Char2Label.Text = "Char 2";
+			this.Char2Label.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// Char2TB
 			// 
@@ -92,14 +92,14 @@ namespace EZTerm
 			this.Char2TB.TabIndex = 2;
 			this.Char2TB.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			// 
-			// label2
+			// Char1Label
 			// 
-			this.label2.Location = new System.Drawing.Point(32, 12);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(120, 24);
-			this.label2.TabIndex = 11;
-			this.label2.Text = "Char 1";
-			this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.Char1Label.Location = new System.Drawing.Point(32, 12);
+			this.Char1Label.Name = "Char1Label";
+			this.Char1Label.Size = new System.Drawing.Size(120, 24);
+			this.Char1Label.TabIndex = 11;
+			this.Char1Label.Text = "Char 1";
+			this.Char1Label.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// Char1TB
 			// 
@@ -117,14 +117,14 @@ namespace EZTerm
 			this.Char3TB.TabIndex = 3;
 			this.Char3TB.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			// 
-			// label3
+			// Char3Label
 			// 
-			this.label3.Location = new System.Drawing.Point(32, 62);
-			this.label3.Name = "label3";
-			this.label3.Size = new System.Drawing.Size(120, 24);
-			this.label3.TabIndex = 7;
-			this.label3.Text = "Char 3";
-			this.label3.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
+			this.Char3Label.Location = new System.Drawing.Point(32, 62);
+			this.Char3Label.Name = "Char3Label";
+			this.Char3Label.Size = new System.Drawing.Size(120, 24);
+			this.Char3Label.TabIndex = 7;
+			this.Char3Label.Text = "Char 3";
+			this.Char3Label.TextAlign = System.Drawing.ContentAlignment.MiddleRight;
 			// 
 			// EnterSequence
 			// 
@@ -132,12 +132,12 @@ namespace EZTerm
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(313, 158);
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
-																		  this.label2,
+																		  this.Char1Label,
 																		  this.Char1TB,
-																		  this.label1,
+																		  this.Char2Label,
 																		  this.Char2TB,
-																		  this.label3,
-																		  this.NumLabel,
+																		  this.Char3Label,
+																		  this.Char4Label,
 																		  this.OkButton,
 																		  this.Char3TB,
 																		  this.CancelBN,
