@@ -1662,8 +1662,8 @@ namespace EZTerm
 					{
 						// TrimStart with an empty array strips leading whitespace, so a prompt
 						// indented by spaces still matches at the start of the line.
-						string alt = _curLine.TrimStart(new char[]{});
-						if (alt.Length >= _prompt.Length && alt.Substring(0, _prompt.Length) == _prompt)
+						string line = _curLine.TrimStart(new char[]{});
+						if (line.Length >= _prompt.Length && line.Substring(0, _prompt.Length) == _prompt)
 						{
 							_commandSent = true;
 							if (_commands.Length > 0)
@@ -1682,7 +1682,7 @@ namespace EZTerm
 								InvokeTCPIP();
 							}
 						}
-						else if (alt.Length >= _startup.Length && alt.Substring(0, _startup.Length) == _startup)
+						else if (line.Length >= _startup.Length && line.Substring(0, _startup.Length) == _startup)
 						{
 							InvokeCommand(CommandType.CR_CMD);
 						}
