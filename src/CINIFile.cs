@@ -30,13 +30,12 @@ namespace EZTerm
 		{
 			int i;
 			_key = Key;
-			string nulstr = "";
 			s = "";
 			// Builds a 260-character buffer (26 passes of 10 spaces). Longer values come back cut
 			// short.
 			for (int j=0; j<256; j+= 10)
 				s = s + "          ";
-			i = GetPrivateProfileStringW(_section,_key,nulstr,s,s.Length ,_fileName);
+			i = GetPrivateProfileStringW(_section,_key,"",s,s.Length ,_fileName);
 			// The call returns the characters copied, without the final null.
 			s = s.Substring(0,i);
 			return i;
@@ -67,8 +66,7 @@ namespace EZTerm
 		public int PutValue(string Key, string s)
 		{
 			_key = Key;
-			int i = WritePrivateProfileStringW(_section, _key, s, _fileName);
-			return i;
+			return WritePrivateProfileStringW(_section, _key, s, _fileName);
 		}
 
 		public string GetSection(string Section)

@@ -861,7 +861,7 @@ namespace EZTerm
 				// over Ctrl and Ctrl over Shift, so Ctrl+Shift+F5 gives "Ctrl-F5". A modifier with
 				// any other key gives a bare prefix such as "Ctrl-", which is still looked up as a
 				// section.
-				key = "F" + (((int)e.KeyCode - (int)Keys.F1) + 1);
+				key = "F" + (e.KeyCode - Keys.F1 + 1);
 			}
 
 			if (e.Alt)

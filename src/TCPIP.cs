@@ -52,7 +52,7 @@ namespace EZTerm
 			ServerIPTB.Text = _serverAddress;
 			// The DHCP box is ticked only for exactly "1". Any other text, null included, leaves
 			// it clear.
-			DHCPCB.Checked = (_DHCP == "1") ? true : false;
+			DHCPCB.Checked = _DHCP == "1";
 
 		}
 
@@ -242,8 +242,7 @@ namespace EZTerm
 				// instead of throwing.
 				try
 				{
-					int val;
-					val = Convert.ToInt32(segment);
+					int val = Convert.ToInt32(segment);
 					if(val<0 || val>255)
 						return false;
 				}
